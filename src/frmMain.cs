@@ -261,6 +261,7 @@ namespace PocketWOL
 			// 
 			// frmMain
 			// 
+			this.ClientSize = new System.Drawing.Size(240, 268);
 			this.Controls.Add(this.cmdWake);
 			this.Controls.Add(this.txtPort);
 			this.Controls.Add(this.txtBroadcast);
@@ -280,6 +281,15 @@ namespace PocketWOL
 
 		}
 		#endregion
+
+		/// <summary>
+		/// The main entry point for the application.
+		/// </summary>
+
+		static void Main() 
+		{
+			Application.Run(new frmMain());
+		}
 
 		private void SIP_EnabledChanged(object sender, System.EventArgs e)
 		{
