@@ -400,12 +400,12 @@ namespace PocketWOL
 			{
 				this.lstPCs.Items.Clear();
 				XmlTextReader reader = new XmlTextReader(this.ofdOpen.FileName);
-				// The layout must match what mnuSave_Click writes: a settings element with
-				// broadcast, port and version, then one item element per row.
-				reader.Read();
-				reader.ReadStartElement("root");
 				try
 				{
+					// The layout must match what mnuSave_Click writes: a settings element with
+					// broadcast, port and version, then one item element per row.
+					reader.Read();
+					reader.ReadStartElement("root");
 					// Attributes are read while still on settings, before ReadStartElement moves
 					// past it.
 					this.txtBroadcast.Text = reader.GetAttribute("broadcast");
@@ -438,7 +438,7 @@ namespace PocketWOL
 		{
 			if(this.sfdSave.ShowDialog() == DialogResult.OK)
 			{
-				XmlTextWriter writer= new XmlTextWriter(this.sfdSave.FileName, Encoding.ASCII);
+				XmlTextWriter writer= new XmlTextWriter(this.sfdSave.FileName, Encoding.UTF8);
 				writer.WriteStartDocument(true);
 				writer.WriteStartElement("root");
 				writer.WriteStartElement("settings");
