@@ -467,7 +467,7 @@ namespace PocketWOL
 			if (this.lstPCs.SelectedIndices.Count > 0)
 			{
 				// Only the first selected row is removed.
-				this.lstPCs.Items.Remove(this.lstPCs.Items[this.lstPCs.SelectedIndices[0]]);;
+				this.lstPCs.Items.Remove(this.lstPCs.Items[this.lstPCs.SelectedIndices[0]]);
 			}
 		}
 
